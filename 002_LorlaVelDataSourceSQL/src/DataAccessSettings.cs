@@ -1,0 +1,186 @@
+using System.Data.SqlClient;
+using System.Configuration;
+using LorlaVel.VSF.DataStore;
+using LorlaVel.VSF.Logging;
+
+namespace LorlaVel.DataSource.SQL
+{
+    /// <summary>
+    /// Configuration Settings for the LorlaVel.DataSource.SQL.DataAccess class.
+    /// </summary>
+    public class DataAccessSettings : Settings
+    {
+        private string _connectionString = null;
+
+        #region Construction
+        /// <summary>
+        /// Instantiates a new <see cref="LorlaVel.DataSource.SQL.DataAccessSettings"/>.
+        /// </summary>
+        /// <param name="sourceName">Name of the settings source.</param>
+        public DataAccessSettings (string sourceName)            
+          : base (sourceName + "DataAccessSettings.config", Settings.Level.Application )
+		{
+		}
+        /// <summary>
+        /// Instantiates a new <see cref="LorlaVel.DataSource.SQL.DataAccessSettings"/>.
+        /// </summary>
+        public DataAccessSettings () : this ("")
+        {
+        }
+        #endregion
+
+        /// <summary>
+        /// Gets the connection string used to connect to the database.
+        /// </summary>
+        public string ConnectionString
+        {
+            get
+            {
+                // The string is built once and cached; every setter that feeds it clears the cache
+                // so the next read rebuilds it.
+                if ( _connectionString == null)
+                {
+                    EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                    // Password holds the encrypted form, so it is decrypted here before going into
+                    // the connection string.
+                    string decryptedPassword = eDecrypt.DecryptData(this.Password);
+                    // Timeout, not ConnectionTimeout, becomes the connect timeout, and Timeout's
+                    // setter does not clear the cache, so a changed Timeout only applies after
+                    // another setting resets it.
+                    _connectionString = BuildConnectionString(Server, Database, UserName, decryptedPassword, Timeout);
+                }
+                return _connectionString;
+            }
+        }
+        /// <summary>
+        /// Gets or sets the user name to use to connect to the database.
+        /// </summary>
+        public string UserName
+        {
+            get { return (string) this.GetValue("UserName", ""); }
+            set 
+            { 
+                SetValue("UserName",value);
+                _connectionString = null;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the pasword to use to connect to the database.
+        /// Note: values stored are encrypted.
+        /// </summary>
+        public string Password
+        {
+            get { return (string) this.GetValue("Password",""); }
+            set 
+            {
+                SetValue("Password",value);
+                _connectionString = null;
+            }
+        }
+        /// <summary>
+        /// Gets or sets the name of the server that contains the target database.
+        /// </summary>
+        public string Server
+        {
+            get { return (string) this.GetValue("Server", "");}
+            set 
+            {
+                SetValue("Server",value);
+                _connectionString = null;
+            }
+        }
+        /// <summary>
+        /// Gets or sets the name of the database to use.
+        /// </summary>
+        public string Database
+        {
+            get { return (string) this.GetValue("Database", "");}
+            set 
+            {
+                SetValue("Database",value);
+                _connectionString = null;
+            }
+        }
+        /// <summary>
+        /// Gets / sets the settings database password.
+        /// </summary>
+        public string ReadablePassword
+        {
+            get
+            {
+                EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                // Can't decrypt a blank
+                if ( string.IsNullOrEmpty(this.Password)) {return "";}
+                try
+                {
+                    // Any decryption failure yields an empty string instead of an exception, so
+                    // callers cannot tell a bad value from a missing one.
+                    return eDecrypt.DecryptData(this.Password);
+                }
+                catch
+                {
+                    // Error if we're unable to decrypt and just return blank.
+                    return "";
+                }
+            }
+            set 
+            {
+                EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                // Setting the readable form stores the encrypted form through Password, which also
+                // clears the cached connection string.
+                this.Password = eDecrypt.EncryptData((string)value);
+            }
+        }
+        /// <summary>
+        /// Gets or sets the database timeout in seconds.
+        /// </summary>
+        public int Timeout
+        {
+            // The default of 6000 is read as seconds and feeds the connect timeout in the built
+            // string.
+            get { return (int) this.GetValue("Timeout",6000);}
+            set { this.SetValue("Timeout",value);}
+        }
+
+        /// <summary>
+        /// Gets or sets the database connection timeout in seconds.
+        /// </summary>
+        public int ConnectionTimeout
+        {
+            get { return (int) this.GetValue("ConnectionTimeout",30);}
+            set 
+            { 
+                this.SetValue("ConnectionTimeout",value);
+                // This setting is not used by BuildConnectionString, so clearing the cache here
+                // only forces a rebuild with the same values.
+                _connectionString = null;
+            }
+        }
+
+        #region ConnectionStringBuilder
+        /// <summary>
+        /// Builds a database connection string given the supplied parameters.
+        /// </summary>
+        /// <param name="server">Name of the database server.</param>
+        /// <param name="database">Name of the database.</param>
+        /// <param name="user">Name of the user.</param>
+        /// <param name="password">Password for the user.</param>
+        /// <param name="timeout">Default Timeout for the connection.</param>
+        /// <returns></returns>
+        public static string BuildConnectionString( string server,string database, string user, string password, int timeout)
+        {
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+            builder.DataSource = server;
+            // SQL authentication is forced, so user and password must be supplied.
+            builder.IntegratedSecurity = false;
+            builder.InitialCatalog = database;
+            builder.UserID = user;
+            builder.Password = password;
+            builder.ConnectTimeout = timeout;
+
+            return builder.ConnectionString;
+        }
+        #endregion
+    }
+}

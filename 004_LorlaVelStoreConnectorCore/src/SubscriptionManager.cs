@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Reflection;
+
+namespace LorlaVel.StoreConnector.Core
+{
+    public abstract class SubscriptionManager<T> where T : class
+    {
+        private static Dictionary<string, List<T>> _subscriptionStore;
+
+        static SubscriptionManager()
+        {
+            _subscriptionStore = new Dictionary<string, List<T>>();
+            List<string> operations = SubscriptionManager<T>.GetOperations();
+            operations.ForEach(delegate(string methodName)
+            {
+                _subscriptionStore.Add(methodName, new List<T>());
+            });
+        }
+
+        private static List<string> GetOperations()
+        {
+            List<MethodInfo> methods = new List<MethodInfo>(
+                typeof(T).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy));
+
+            List<string> operations = new List<string>(methods.Count);
+            methods.ForEach(delegate(MethodInfo method)
+            {
+                operations.Add(method.Name);
+            });
+
+            return operations;
+        }
+
+        private static void Add(T subscriber, string operation)
+        {
+            lock (typeof(SubscriptionManager<T>))
+            {
+                List<T> methodSubscriberList = _subscriptionStore[operation];
+
+                if (methodSubscriberList.Contains(subscriber))
+                {
+                    return;
+                }
+
+                methodSubscriberList.Add(subscriber);
+            }
+        }
+
+        private static void Remove(T subscriber, string operation)
+        {
+            lock (typeof(SubscriptionManager<T>))
+            {
+                List<T> methodSubscriberList = _subscriptionStore[operation];
+
+                methodSubscriberList.Remove(subscriber);
+            }
+        }
+
+        #region public instance members
+
+        public void Subscribe(string operation)
+        {
+            T subscriber = OperationContext.Current.GetCallbackChannel<T>();
+
+            this.Subscribe(subscriber, operation);
+        }
+
+        public void Subscribe(T subscriber, string operation)
+        {
+            lock (typeof(SubscriptionManager<T>))
+            {
+                List<string> operations = SubscriptionManager<T>.GetOperations();
+
+                if (!String.IsNullOrEmpty(operation))
+                {
+                    SubscriptionManager<T>.Add(subscriber, operation);
+                }
+                else
+                {
+                    operations.ForEach(delegate(string methodName)
+                    {
+                        SubscriptionManager<T>.Add(subscriber, methodName);
+                    });
+                }
+            }
+        }
+
+        public void Unsubscribe(string operation)
+        {
+            T subscriber = OperationContext.Current.GetCallbackChannel<T>();
+
+            this.Unsubscribe(subscriber, operation);
+        }
+
+        public void Unsubscribe(T subscriber, string operation)
+        {
+            lock (typeof(SubscriptionManager<T>))
+            {
+                if (!String.IsNullOrEmpty(operation))
+                {
+                    SubscriptionManager<T>.Remove(subscriber, operation);
+                }
+                else
+                {
+                    List<string> operations = SubscriptionManager<T>.GetOperations();
+                    operations.ForEach(delegate(string methodName)
+                    {
+                        SubscriptionManager<T>.Remove(subscriber, methodName);
+                    });
+                }
+            }
+        }
+
+        #endregion
+
+        #region internal helpers
+
+        internal static List<T> GetSubscriberList(string operation)
+        {
+            lock (typeof(SubscriptionManager<T>))
+            {
+                if (_subscriptionStore.ContainsKey(operation))
+                {
+                    List<T> methodSubscriberList = _subscriptionStore[operation];
+
+                    return methodSubscriberList;
+                }
+
+                return new List<T>(0);
+            }
+        }
+
+        internal static void SubscriberFaulted(T subscriber, string operation)
+        {
+            SubscriptionManager<T>.Remove(subscriber, operation);
+        }
+
+        #endregion
+    }
+}

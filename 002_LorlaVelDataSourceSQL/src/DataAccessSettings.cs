@@ -44,10 +44,8 @@ namespace LorlaVel.DataSource.SQL
                     // Password holds the encrypted form, so it is decrypted here before going into
                     // the connection string.
                     string decryptedPassword = eDecrypt.DecryptData(this.Password);
-                    // Timeout, not ConnectionTimeout, becomes the connect timeout, and Timeout's
-                    // setter does not clear the cache, so a changed Timeout only applies after
-                    // another setting resets it.
-                    _connectionString = BuildConnectionString(Server, Database, UserName, decryptedPassword, Timeout);
+                    // ConnectionTimeout becomes the connect timeout; its setter clears the cache.
+                    _connectionString = BuildConnectionString(Server, Database, UserName, decryptedPassword, ConnectionTimeout);
                 }
                 return _connectionString;
             }
@@ -137,8 +135,6 @@ namespace LorlaVel.DataSource.SQL
         /// </summary>
         public int Timeout
         {
-            // The default of 6000 is read as seconds and feeds the connect timeout in the built
-            // string.
             get { return (int) this.GetValue("Timeout",6000);}
             set { this.SetValue("Timeout",value);}
         }
@@ -152,8 +148,7 @@ namespace LorlaVel.DataSource.SQL
             set 
             { 
                 this.SetValue("ConnectionTimeout",value);
-                // This setting is not used by BuildConnectionString, so clearing the cache here
-                // only forces a rebuild with the same values.
+                // The connect timeout is part of the built string, so the cache is cleared.
                 _connectionString = null;
             }
         }

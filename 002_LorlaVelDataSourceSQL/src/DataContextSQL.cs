@@ -1,5 +1,4 @@
 using System;
-using LorlaVel.VSF.ObjectModel;
 using LorlaVel.VSF.DataStore;
 using LorlaVel.VSF.Logging;
 

@@ -1,0 +1,4 @@
+namespace LorlaVel.VSF.Logging
+{
+    public enum LogTraceLevel { Information }
+}

@@ -1,0 +1,4 @@
+namespace LorlaVel.VSF.OrderProcessing
+{
+    public enum RegisterStatus { Success, InvalidKey, Deactivated, Busy, Refused }
+}

@@ -1,0 +1,4 @@
+namespace LorlaVel.VSF.OrderProcessing
+{
+    public enum SignupPoints { External = 128 }
+}

@@ -1,0 +1,4 @@
+namespace LorlaVel.VSF.OrderProcessing
+{
+    public enum SyncEntityName { Customer, Department, Category, ProductContent, ProductData, SaleTransaction, InventoryTransaction, ProductMatrix }
+}

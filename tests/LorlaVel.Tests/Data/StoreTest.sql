@@ -1,0 +1,13 @@
+CREATE TABLE [Item] (
+    [ItemId] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Code] NVARCHAR(20) NOT NULL,
+    [Quantity] INT NULL,
+    [Price] MONEY NULL,
+    [Active] BIT NOT NULL DEFAULT 1,
+    [Created] DATETIME NOT NULL DEFAULT (GETDATE()),
+    [Version] VARBINARY(8) NULL
+);
+CREATE TABLE [Note] (
+    [NoteId] INT NOT NULL PRIMARY KEY,
+    [Text] NVARCHAR(100) NULL
+);

@@ -7,19 +7,20 @@ using Xunit;
 namespace LorlaVel.Tests
 {
     /// <summary>
-    /// The SQL Server stand-in on a free port, with the tests' schema, and the DataAccessSettings
-    /// named StoreTest (saved beside the tests) pointing at it.
+    /// The SQL Server stand-in on a free port, with the store schema and the tests' own tables, and
+    /// the DataAccessSettings of the Store data source (saved beside the tests) pointing at it.
     /// </summary>
     public sealed class StoreDatabase : IDisposable
     {
-        public const string SourceName = "StoreTest";
+        public const string SourceName = "Store";
         private readonly TdsServer _server;
         private readonly string _dataFile;
 
         public StoreDatabase()
         {
             _dataFile = Path.Combine(Path.GetTempPath(), "lorlavel-test-" + Guid.NewGuid().ToString("N") + ".db");
-            _server = new TdsServer(0, _dataFile, "connector", "st0re-pw", "Store", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "StoreTest.sql"));
+            _server = new TdsServer(0, _dataFile, "connector", "st0re-pw", "Store",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreSchema.sql"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "StoreTest.sql"));
             _server.Start();
             Settings = Connect("st0re-pw");
             Settings.Save();

@@ -77,7 +77,8 @@ namespace LorlaVel.VSF.DataStore
                 {
                     return;
                 }
-                XElement root = XElement.Load(Path.ChangeExtension(GetType().Assembly.Location, ".Definitions.xml"));
+                // CodeBase, not Location: the file lies beside the assembly as shipped, not a shadow copy.
+                XElement root = XElement.Load(Path.ChangeExtension(new System.Uri(GetType().Assembly.CodeBase).LocalPath, ".Definitions.xml"));
                 Dictionary<string, DataSourceDefinition> dataSources = new Dictionary<string, DataSourceDefinition>();
                 foreach (XElement element in root.Elements("DataSource"))
                 {

@@ -7,6 +7,7 @@ namespace LorlaVel.VSF.DataStore
     /// Names a data source and the type that serves it; the type is created with this definition
     /// passed to its constructor.
     /// </summary>
+    [XmlRoot("DataSource")]
     public class DataSourceDefinition
     {
         private DataProviderBase _dataSource;

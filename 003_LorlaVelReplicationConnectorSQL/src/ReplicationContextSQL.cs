@@ -81,7 +81,7 @@ namespace LorlaVel.ReplicationConnector.SQL
             EntitySearch<Customer> customerSearch = new EntitySearch<Customer>(mapper);
 		    // Only entries in status 1 are read, oldest first, so customers are submitted in the
 		    // order they were queued.
-		    customerSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.Equal, 1));
+		    customerSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, 1));
 		    customerSearch.AddOrderCriteria("QueueEntryCreated");
             List<Customer> entities = mapper.Search(customerSearch);
 
@@ -343,7 +343,7 @@ namespace LorlaVel.ReplicationConnector.SQL
             EntityMapper<Product> mapper = DataConnector.GetInQueueMapper<Product>("ProductData");
 
 			EntitySearch<Product> productSearch = new EntitySearch<Product>(mapper);
-            productSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.Equal, (int)Constants.InQueueStatusCode.New));
+            productSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, (int)Constants.InQueueStatusCode.New));
             productSearch.AddOrderCriteria(new OrderCriteria("QueueEntryCreated"));
             List<Product> entities = mapper.Search(productSearch);
 
@@ -511,7 +511,7 @@ namespace LorlaVel.ReplicationConnector.SQL
             EntityMapper<Product> mapper = DataConnector.GetInQueueMapper<Product>("ProductContent");
 
 			EntitySearch<Product> productSearch = new EntitySearch<Product>(mapper);
-            productSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.Equal, (int)Constants.InQueueStatusCode.New));
+            productSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, (int)Constants.InQueueStatusCode.New));
             productSearch.AddOrderCriteria(new OrderCriteria("QueueEntryCreated"));
             List<Product> entities = mapper.Search(productSearch);
 
@@ -855,7 +855,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 			EntityMapper<InventoryTransaction> mapper = DataConnector.GetInQueueMapper<InventoryTransaction>();
 			
 			EntitySearch<InventoryTransaction> transactionSearch = new EntitySearch<InventoryTransaction>(mapper);
-			transactionSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.Equal, (int)Constants.InQueueStatusCode.New));
+			transactionSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, (int)Constants.InQueueStatusCode.New));
 			transactionSearch.AddOrderCriteria(new OrderCriteria("QueueEntryCreated"));
 			List<InventoryTransaction> entities = mapper.Search(transactionSearch);
 
@@ -907,9 +907,13 @@ namespace LorlaVel.ReplicationConnector.SQL
 					int area = EntityHelper.GetProperty<int>(entity, "Area");
 					bool reverseQuantity;
 
-					// reverseQuantity is returned here but is not applied to the entity.
+					// Where the mapping says so (type 5), the quantity is reversed.
 					InventoryMovementType movementType = GetMovementType(transactionType, area, out reverseQuantity);
 					entity.Movement = movementType;
+					if (reverseQuantity)
+					{
+						entity.Quantity = -entity.Quantity;
+					}
 
 					// An unknown movement type is still submitted; the warning only records it.
 					if (movementType == InventoryMovementType.Unknown)
@@ -1048,9 +1052,10 @@ namespace LorlaVel.ReplicationConnector.SQL
 				// load included transaction payloads
 				if (transaction != null)
 				{
-					// Value throws if SourceStoreId is null; matching rows are not queued but
-					// still counted and still advance the checkpoint.
-					if(transaction.SourceStoreId.Value != deviceId)
+					// Value throws if SourceStoreId is null; the store's own transactions (imports
+					// stamp SourceStoreId with the store id) are not queued but still counted and
+					// still advance the checkpoint.
+					if(transaction.SourceStoreId.Value != storeId)
 					{
 						EntityHelper.SetProperty(transaction, "QueueEntryCreated", DateTime.Now);
 						EntityHelper.SetProperty(transaction, "QueueEntryStatus", (int)Constants.OutQueueStatusCode.New);
@@ -1107,7 +1112,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 			// to take the highest.
 			EntitySearch<T> search = new EntitySearch<T>(mapper);
 
-            search.AddOrderCriteria("QueueEntryId", OrderCriteria.Directions.Descending);
+            search.AddOrderCriteria("QueueEntryId", OrderCriteria.Directions.descending);
 			
 			// get the entities
 			List<T> entities = mapper.Search(search);

@@ -251,9 +251,11 @@ namespace LorlaVel.StoreConnector.Core
 
             NetTcpBinding binding = new NetTcpBinding();
 
+            // A port of its own (809; management has net.tcp's default, 808): Mono's net.tcp
+            // transport does not share one port between two hosts.
             _connectorNotificationHost = new ServiceHost(
                     typeof(NotificationSubscriptionManager),
-                    new Uri("net.tcp://connector-host.example/ConnectorNotification"));
+                    new Uri("net.tcp://connector-host.example:809/ConnectorNotification"));
 
             _connectorNotificationHost.AddServiceEndpoint(typeof(INotificationPublisher), binding, connectorName);
 
@@ -471,7 +473,7 @@ namespace LorlaVel.StoreConnector.Core
 
                 switch (entity.Entity)
                 {
-                    case SyncEntityName.CustomerContact:
+                    case SyncEntityName.Customer:
                         {
                             if (entity.Type.HasFlag(SyncType.Update))
                             {
@@ -534,7 +536,7 @@ namespace LorlaVel.StoreConnector.Core
                             }
                             break;
                         }
-                    case SyncEntityName.Products:
+                    case SyncEntityName.ProductData:
                         {
 
                             if (entity.Type.HasFlag(SyncType.Update))
@@ -566,7 +568,7 @@ namespace LorlaVel.StoreConnector.Core
                             }
                             break;
                         }
-                    case SyncEntityName.SalesTransactions:
+                    case SyncEntityName.SaleTransaction:
                         {
 
                             if (entity.Type.HasFlag(SyncType.Update))
@@ -613,7 +615,7 @@ namespace LorlaVel.StoreConnector.Core
                             }
                             break;
                         }
-                    case SyncEntityName.InventoryAdjustments:
+                    case SyncEntityName.InventoryTransaction:
                         {
 
                             if (entity.Type.HasFlag(SyncType.Update))

@@ -59,8 +59,10 @@ namespace LorlaVel.StoreConnector.Core
                 if (Console.KeyAvailable)
                 {
                     ConsoleKeyInfo key = Console.ReadKey(true);
-                    
-                    switch (key.Key)
+                    // Mono's terminal reports '?' and '.' with no ConsoleKey; take them by character.
+                    ConsoleKey pressed = key.KeyChar == '?' ? ConsoleKey.Oem2 : key.KeyChar == '.' ? ConsoleKey.OemPeriod : key.Key;
+
+                    switch (pressed)
                     {
                         // ESCAPE - Exit
                         case ConsoleKey.Escape:
@@ -220,8 +222,8 @@ namespace LorlaVel.StoreConnector.Core
             Console.WriteLine("f) Sync customers");
             Console.WriteLine("g) Sync departments");
             Console.WriteLine("h) Sync categories");
-            Console.WriteLine("i) Sync product content");
-            Console.WriteLine("j) Sync product data");
+            Console.WriteLine("i) Sync product data");
+            Console.WriteLine("j) Sync product content");
             Console.WriteLine("k) Sync sales transactions");
             Console.WriteLine("l) Sync inventory transactions");
             Console.WriteLine("m) Sync product matrices");

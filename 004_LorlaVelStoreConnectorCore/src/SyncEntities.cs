@@ -2,7 +2,6 @@ using System;
 using LorlaVel.VSF.DataStore;
 using LorlaVel.VSF.OrderProcessing;
 using LorlaVel.StoreConnector.Core;
-using LorlaVel.VSF.Ecommerce;
 
 namespace LorlaVel.StoreConnector.Core
 {

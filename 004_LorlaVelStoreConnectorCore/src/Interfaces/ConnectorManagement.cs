@@ -85,6 +85,9 @@ namespace LorlaVel.StoreConnector.Core.Interfaces
         EngineState GetEngineState();
 
         [OperationContract]
+        void SetEngineState(EngineState state);
+
+        [OperationContract]
         void StartProcessing();
 
         [OperationContract]
@@ -106,6 +109,8 @@ namespace LorlaVel.StoreConnector.Core.Interfaces
 
         [OperationContract]
         DateTime GetLastExecute();
+
+        [OperationContract]
         void Sleep();
 
         [OperationContract]

@@ -5,7 +5,9 @@ CREATE TABLE [EntitySyncStatus] (
     [InitializeDate] DATETIME NULL,
     [LastExport] DATETIME NULL,
     [LastImport] DATETIME NULL,
-    [LastDeleteExport] DATETIME NULL
+    [LastDeleteExport] DATETIME NULL,
+    [LastImportTimeStamp] BIGINT NULL,
+    [LastImportId] INT NULL
 );
 CREATE TABLE [CustomerInQueue] (
     [QueueEntryId] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,

@@ -173,6 +173,9 @@ namespace LorlaVel.DataSource.SQL
             builder.UserID = user;
             builder.Password = password;
             builder.ConnectTimeout = timeout;
+            // DataAccess runs its own transactions; an ambient System.Transactions transaction (such
+            // as the one Mono's WCF leaves on a thread that opened a net.tcp host) is not joined.
+            builder.Enlist = false;
 
             return builder.ConnectionString;
         }

@@ -40,7 +40,7 @@ namespace LorlaVel.StoreConnector.Core
             {
                 List<T> methodSubscriberList = _subscriptionStore[operation];
 
-                if (methodSubscriberList.Contains(subscriber))
+                if (methodSubscriberList.Exists(s => SameSubscriber(s, subscriber)))
                 {
                     return;
                 }
@@ -55,8 +55,19 @@ namespace LorlaVel.StoreConnector.Core
             {
                 List<T> methodSubscriberList = _subscriptionStore[operation];
 
-                methodSubscriberList.Remove(subscriber);
+                methodSubscriberList.RemoveAll(s => SameSubscriber(s, subscriber));
             }
+        }
+
+        /// <summary>
+        /// Mono hands out a new callback channel for every call of a session, so a remote
+        /// subscriber is known by its session.
+        /// </summary>
+        private static bool SameSubscriber(T subscriber, T other)
+        {
+            IContextChannel channel = subscriber as IContextChannel;
+            IContextChannel otherChannel = other as IContextChannel;
+            return subscriber == other || (channel != null && otherChannel != null && channel.SessionId != null && channel.SessionId == otherChannel.SessionId);
         }
 
         #region public instance members

@@ -65,7 +65,7 @@ namespace LorlaVel.Tests
     /// <summary>
     /// One engine for the test run, joined as Program joins it (settings, management and
     /// notification hosts, connectors loaded by the file and type names of its Settings), and,
-    /// for each test, a new order-processing stand-in from Data/Service.xml with engine settings
+    /// for each test, a new order-processing stand-in from a data file under Data/ with engine settings
     /// for its store. The machine-level EngineSettings file is put back afterwards.
     /// </summary>
     public abstract class EngineHarness : IDisposable
@@ -76,7 +76,7 @@ namespace LorlaVel.Tests
         private readonly string _machineSettings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "LorlaVel", "EngineSettings.config");
         private readonly byte[] _savedSettings;
 
-        protected EngineHarness(StoreDatabase store)
+        protected EngineHarness(StoreDatabase store, string serviceData = "Service.xml")
         {
             _savedSettings = File.Exists(_machineSettings) ? File.ReadAllBytes(_machineSettings) : null;
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SyncStatusSettings.config"));
@@ -85,7 +85,7 @@ namespace LorlaVel.Tests
             free.Start();
             ServiceUrl = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/OrderProcessing";
             free.Stop();
-            Service = new OrderProcessingHost(ServiceUrl, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Service.xml"));
+            Service = new OrderProcessingHost(ServiceUrl, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", serviceData));
             Service.Log = new StringWriter();
             Service.Start();
 

@@ -14,7 +14,7 @@ namespace LorlaVel.VSF.DataStore
         /// <summary>
         /// The order-processing service's own address, used when no other is configured.
         /// </summary>
-        public const string DefaultOrderProcessingUrl = "https://services.lorlavel.example/OrderProcessing.svc";
+        private const string DefaultOrderProcessingUrl = "https://services.lorlavel.example/OrderProcessing.svc";
 
         /// <summary>
         /// A client of the order-processing service at url (the default address when url is null)

@@ -8,17 +8,9 @@ namespace LorlaVel.VSF.Exceptions
     [Serializable]
     public class InvalidEntityException : Exception
     {
-        private string _entityName;
-
         public InvalidEntityException(string entityName, string message)
             : base(string.Format("Entity {0}: {1}", entityName, message))
         {
-            _entityName = entityName;
-        }
-
-        public string EntityName
-        {
-            get { return _entityName; }
         }
     }
 }

@@ -339,12 +339,7 @@ namespace LorlaVel.DataSource.SQL
         {
             if (null == cmd) { throw new ArgumentNullException("cmd"); }
 
-            // Unlike the other methods, this uses the top of the stack at call time rather than
-            // this instance's context, and ignores CommandTimeout; it throws if the stack is
-            // empty.
-            TransactionContext context = ContextStack.Peek() as TransactionContext;
-            cmd.Connection = context.Connection;
-            cmd.Transaction = context.Transaction;
+            AttachCommandToContext(cmd);
             try
             {
                 // The reader keeps the shared connection busy until it is closed, so close it
@@ -576,7 +571,7 @@ namespace LorlaVel.DataSource.SQL
         public void Complete()
         {
             // Completing only sets a flag; the commit happens when the last user of the context
-            // disposes, and only if that instance was completed.
+            // disposes, and only if every user of it was completed.
             _isComplete = true;
         }
 
@@ -671,7 +666,7 @@ namespace LorlaVel.DataSource.SQL
         /// <param name="query">SQL Query.</param>
         /// <param name="ds">DataSet to fill.</param>
         /// <param name="pageSize">Page size of the list.</param>
-        /// <param name="pageNum">Page offset.</param>
+        /// <param name="pageNum">Page number, from 1.</param>
         public void Fill(string query, DataSet ds, int pageSize, int pageNum)
         {
             using (SqlCommand cmd = this.CreateCommand(query, CommandType.Text, null))
@@ -681,9 +676,9 @@ namespace LorlaVel.DataSource.SQL
                 {
                     try
                     {
-                        // pageNum is passed as the starting row, not a page index; with pageSize 0
-                        // every row from that offset is returned.
-                        da.Fill(ds, pageNum, pageSize, "Results");
+                        // Page pageNum starts after the pageSize rows of each page before it; with
+                        // pageSize 0 every row is returned.
+                        da.Fill(ds, (pageNum - 1) * pageSize, pageSize, "Results");
                     }
                     catch( Exception)
                     {
@@ -734,6 +729,7 @@ namespace LorlaVel.DataSource.SQL
             private SqlConnection _connection;
             private SqlTransaction _transaction;
             private int _count;
+            private bool _incomplete;
 
             /// <summary>
             /// The count starts at 1 for the instance that creates the context; joiners increment
@@ -764,6 +760,15 @@ namespace LorlaVel.DataSource.SQL
                 get { return _count;}
                 set {_count = value;}
             }
+            /// <summary>
+            /// Set once a user of the context disposed without completing; the transaction then
+            /// rolls back.
+            /// </summary>
+            public bool Incomplete
+            {
+                get { return _incomplete;}
+                set {_incomplete = value;}
+            }
         }
         #endregion
         #region IDisposable
@@ -788,28 +793,38 @@ namespace LorlaVel.DataSource.SQL
                     // Each instance releases one use of the context it joined or pushed,
                     // regardless of which instance created it.
                     _currentContext.Count--;
+                    if (!_isComplete)
+                    {
+                        _currentContext.Incomplete = true;
+                    }
 
                     if (_currentContext.Count == 0)
                     {
                         // Popping assumes this context is on top, which holds only when DataAccess
                         // instances are disposed in reverse order of creation on the thread.
                         ContextStack.Pop();
-                        if (_currentContext.Transaction != null)
+                        try
                         {
-                            // The outcome follows the flag of the instance that disposes last;
-                            // completion marks on earlier joiners are not consulted.
-                            if (_isComplete)
+                            if (_currentContext.Transaction != null)
                             {
-                                Commit();
-                            }
-                            else
-                            {
-                                Rollback();
+                                // The transaction commits only when every instance that used the
+                                // context completed.
+                                if (!_currentContext.Incomplete)
+                                {
+                                    Commit();
+                                }
+                                else
+                                {
+                                    Rollback();
+                                }
                             }
                         }
-                        // The connection is closed only when no user remains; joined instances
-                        // leave it open for the rest.
-                        CloseConnection(_currentContext.Connection);
+                        finally
+                        {
+                            // The connection is closed only when no user remains; joined instances
+                            // leave it open for the rest.
+                            CloseConnection(_currentContext.Connection);
+                        }
                     }
                 }
                 _disposed = true;

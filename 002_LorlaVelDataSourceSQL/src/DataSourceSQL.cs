@@ -438,9 +438,12 @@ namespace LorlaVel.DataSource.SQL
 				case FieldDefinition.Types.unicodeChars:
 				case FieldDefinition.Types.fixedAnsiChars:
 				case FieldDefinition.Types.ansiText:
+				case FieldDefinition.Types.variantAnsiChars:
+					return String.Empty;
+
 				case FieldDefinition.Types.binary:
 				case FieldDefinition.Types.fixedBinary:
-					return String.Empty;
+					return new byte[0];
 
 				case FieldDefinition.Types.boolean:
 					return false;
@@ -451,7 +454,6 @@ namespace LorlaVel.DataSource.SQL
 				case FieldDefinition.Types.int64:
 				case FieldDefinition.Types.single1:
 				case FieldDefinition.Types.decimal1:
-				case FieldDefinition.Types.variantAnsiChars:
 				case FieldDefinition.Types.currency:
 					return 0;
 
@@ -476,7 +478,7 @@ namespace LorlaVel.DataSource.SQL
 			// Build SQL Query
 			SqlCommand command = new SqlCommand();
 			command.CommandType = CommandType.Text;
-			command.CommandText = BuildSelectStatement<T>(model, search, properties);
+			command.CommandText = BuildSelectStatement<T>(model, search, properties, command);
 
 			// Execute command
 			return ExecuteDataSet(context, command);
@@ -487,14 +489,14 @@ namespace LorlaVel.DataSource.SQL
 			// Build SQL Query
 			SqlCommand command = new SqlCommand();
 			command.CommandType = CommandType.Text;
-			command.CommandText = BuildSelectStatement<T>(model, search, properties);
+			command.CommandText = BuildSelectStatement<T>(model, search, properties, command);
 
 			// Execute command
 			return ExecuteReader(context, command);
 		}
 
 		// PUBLIC METHODS - Specific to SQLDataSource.
-		public string BuildSelectStatement<T>(EntityModel model, EntitySearch<T> search, List<PropertyDefinition> propertyList)
+		public string BuildSelectStatement<T>(EntityModel model, EntitySearch<T> search, List<PropertyDefinition> propertyList, SqlCommand command)
 			where T : EntityBase, new()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -506,7 +508,7 @@ namespace LorlaVel.DataSource.SQL
 			sb.Append(BuildFromClause(model, search));
 
 			// WHERE
-			sb.Append(BuildWhereClause(model, search));
+			sb.Append(BuildWhereClause(model, search, command));
 
 			// ORDER BY
 			sb.Append(BuildOrderClause(model, search));
@@ -515,7 +517,7 @@ namespace LorlaVel.DataSource.SQL
 			return sb.ToString();
 		}
 
-		public string BuildSelectCountStatement<T>(EntityModel model, EntitySearch<T> search)
+		public string BuildSelectCountStatement<T>(EntityModel model, EntitySearch<T> search, SqlCommand command)
 			where T : EntityBase, new()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -527,7 +529,7 @@ namespace LorlaVel.DataSource.SQL
 			sb.Append(BuildFromClause(model, search));
 
 			// WHERE
-			sb.Append(BuildWhereClause(model, search));
+			sb.Append(BuildWhereClause(model, search, command));
 
 			// Return the SQL statement
 			return sb.ToString();
@@ -597,7 +599,7 @@ namespace LorlaVel.DataSource.SQL
 			return sb.ToString();
 		}
 
-		private string BuildWhereClause<T>(EntityModel model, EntitySearch<T> search)
+		private string BuildWhereClause<T>(EntityModel model, EntitySearch<T> search, SqlCommand command)
 			where T : EntityBase, new()
 		{
 			if (search.SearchCriteriaList.Count == 0)
@@ -668,11 +670,21 @@ namespace LorlaVel.DataSource.SQL
 
 				if (sc.Value != null)
 				{
-					// this is to prevent user supplied IN lists from
-					// getting the quotes added around the expression
+					string paramName = "@SearchValue" + i.ToString();
+
+					// A user supplied IN list, such as "(1,2)" or "('a','b')", is split into its
+					// items, each sent as a parameter of the field's type.
 					if (sc.Comparison == SearchCriteria.ComparisonOperators.inList)
 					{
-						sb.AppendFormat("{0}", sc.Value.ToString().Replace("'", "''"));
+						string[] items = sc.Value.ToString().Trim().TrimStart('(').TrimEnd(')').Split(',');
+						sb.Append("(");
+						for (int j = 0; j < items.Length; ++j)
+						{
+							string itemName = paramName + "_" + j.ToString();
+							sb.Append(j == 0 ? itemName : "," + itemName);
+							command.Parameters.Add(DataAccess.CreateParameter(itemName, SqlTypeFromFieldType(pd.FieldDefinition.Type), items[j].Trim().Trim('\'').Replace("''", "'")));
+						}
+						sb.Append(")");
 					}
 					else
 					{
@@ -687,10 +699,13 @@ namespace LorlaVel.DataSource.SQL
 								{
 									dt = System.Data.SqlTypes.SqlDateTime.MinValue.Value;
 								}
-								sb.AppendFormat("'{0}'", dt.ToString("MM/dd/yyyy HH:mm:ss.fff").Replace("'", "''"));
+								sb.Append(paramName);
+								command.Parameters.Add(DataAccess.CreateParameter(paramName, SqlDbType.DateTime, dt));
 								break;
 							case FieldDefinition.Types.timestamp:
-								sb.AppendFormat("{0}", sc.Value.ToString().Replace("'", "''"));
+								// The row version is a number, sent as the eight bytes it stands for.
+								sb.Append(paramName);
+								command.Parameters.Add(DataAccess.CreateParameter(paramName, SqlDbType.Timestamp, Convert.ToInt64(sc.Value)));
 								break;
 							default:
 								sb.AppendFormat("'{0}'", sc.Value.ToString().Replace("'", "''"));
@@ -872,11 +887,11 @@ namespace LorlaVel.DataSource.SQL
 				case FieldDefinition.Types.currency:
 					return SqlDbType.Money;
 				case FieldDefinition.Types.decimal1:
-					return SqlDbType.Float;
+					return SqlDbType.Decimal;
 				case FieldDefinition.Types.fixedBinary:
 					return SqlDbType.Binary;
 				case FieldDefinition.Types.fixedAnsiChars:
-					return SqlDbType.NChar;
+					return SqlDbType.Char;
 				case FieldDefinition.Types.single1:
 					return SqlDbType.Real;
 				case FieldDefinition.Types.uniqueIdentifier:
@@ -888,13 +903,13 @@ namespace LorlaVel.DataSource.SQL
 				case FieldDefinition.Types.int64:
 					return SqlDbType.BigInt;
 				case FieldDefinition.Types.variantAnsiChars:
-					return SqlDbType.Money;
+					return SqlDbType.VarChar;
 				case FieldDefinition.Types.int16:
 					return SqlDbType.SmallInt;
 				case FieldDefinition.Types.unicodeText:
 					return SqlDbType.NVarChar;
 				case FieldDefinition.Types.unicodeChars:
-					return SqlDbType.Text;
+					return SqlDbType.NChar;
 				case FieldDefinition.Types.timestamp:
 					return SqlDbType.Timestamp;
 				default:

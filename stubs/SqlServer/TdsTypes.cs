@@ -162,7 +162,7 @@ namespace LorlaVel.Stubs.SqlServer
 
         /// <summary>
         /// Reads a typed value (TYPE_INFO then the value) of an RPC parameter, as SQLite stores it:
-        /// integers as long, floating and money as double, dates as text, GUIDs as text.
+        /// integers as long, floating, money and decimal as double, dates as text, GUIDs as text.
         /// </summary>
         public static object ReadValue(BinaryReader reader)
         {
@@ -185,6 +185,18 @@ namespace LorlaVel.Stubs.SqlServer
                     reader.ReadByte();
                     int length = reader.ReadByte();
                     return length == 0 ? null : ReadFixed(reader, type, length);
+                case 0x6A: case 0x6C:
+                    reader.ReadBytes(2);
+                    int decimalScale = reader.ReadByte();
+                    int decimalLength = reader.ReadByte();
+                    if (decimalLength == 0)
+                    {
+                        return null;
+                    }
+                    bool positive = reader.ReadByte() == 1;
+                    byte[] magnitude = new byte[16];
+                    reader.Read(magnitude, 0, decimalLength - 1);
+                    return (double)new decimal(BitConverter.ToInt32(magnitude, 0), BitConverter.ToInt32(magnitude, 4), BitConverter.ToInt32(magnitude, 8), !positive, (byte)decimalScale);
                 case 0x28:
                     int dateLength = reader.ReadByte();
                     return dateLength == 0 ? null : ReadDate(reader).ToString(DateFormat, CultureInfo.InvariantCulture);

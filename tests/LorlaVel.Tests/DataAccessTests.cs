@@ -71,8 +71,8 @@ namespace LorlaVel.Tests
                 data.Fill("SELECT [Code] FROM [Item] ORDER BY [Code]", filled);
                 Assert.Equal(3, filled.Tables["Results"].Rows.Count);
                 DataSet paged = new DataSet();
-                data.Fill("SELECT [Code] FROM [Item] ORDER BY [Code]", paged, 2, 1);
-                Assert.Equal(new[] { "BB", "CCC" }, paged.Tables["Results"].Rows.Cast().ConvertAll(r => (string)r["Code"]).ToArray());
+                data.Fill("SELECT [Code] FROM [Item] ORDER BY [Code]", paged, 1, 2);
+                Assert.Equal("BB", Assert.Single(paged.Tables["Results"].Rows.Cast())["Code"]);
                 DataTable table = new DataTable();
                 data.Fill("SELECT [Code],[Quantity] FROM [Item]", table);
                 Assert.Equal(3, table.Rows.Count);
@@ -102,7 +102,7 @@ namespace LorlaVel.Tests
         }
 
         [Fact]
-        public void RequiredScopeCommitsOnlyWhenCompletedAndJoinersLetTheLastDisposeDecide()
+        public void RequiredScopeCommitsOnlyWhenEveryJoinerCompleted()
         {
             using (DataAccess data = new DataAccess(_store.Settings, DbTransactionScope.Required))
             {
@@ -125,14 +125,25 @@ namespace LorlaVel.Tests
             inner.Dispose();
             Assert.Equal(1, Count());
 
-            // A completed inner Required joiner that disposes last commits the outer work.
+            // An inner Required joiner that fails without completing undoes the completed outer work.
             outer = new DataAccess(_store.Settings, DbTransactionScope.Required);
             outer.Execute("INSERT INTO [Item] ([Code]) VALUES ('outer')");
             inner = new DataAccess(_store.Settings, DbTransactionScope.Required);
             inner.Execute("INSERT INTO [Item] ([Code]) VALUES ('inner')");
+            inner.Dispose();
+            outer.Complete();
             outer.Dispose();
+            Assert.Equal(1, Count());
+
+            // When both complete, the joined work commits.
+            outer = new DataAccess(_store.Settings, DbTransactionScope.Required);
+            outer.Execute("INSERT INTO [Item] ([Code]) VALUES ('outer')");
+            inner = new DataAccess(_store.Settings, DbTransactionScope.Required);
+            inner.Execute("INSERT INTO [Item] ([Code]) VALUES ('inner')");
             inner.Complete();
             inner.Dispose();
+            outer.Complete();
+            outer.Dispose();
             Assert.Equal(3, Count());
         }
 
@@ -149,6 +160,12 @@ namespace LorlaVel.Tests
                 using (DataAccess own = new DataAccess(_store.Settings, DbTransactionScope.RequiresNew))
                 {
                     own.Execute("INSERT INTO [Item] ([Code]) VALUES ('undone')");
+                    // The outer instance reads on its own connection, not the newer one on top.
+                    using (SqlDataReader reader = outer.ExecuteReader("SELECT COUNT(*) FROM [Item]"))
+                    {
+                        Assert.True(reader.Read());
+                        Assert.Equal(1, reader.GetInt32(0));
+                    }
                 }
                 outer.Execute("INSERT INTO [Item] ([Code]) VALUES ('outer')");
                 Assert.Equal(2, (int)outer.ExecuteScalar("SELECT COUNT(*) FROM [Item]"));

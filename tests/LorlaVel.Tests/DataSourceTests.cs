@@ -16,6 +16,7 @@ namespace LorlaVel.Tests
         public int? Quantity { get; set; }
         public bool? Active { get; set; }
         public DateTime? Created { get; set; }
+        public byte[] Version { get; set; }
     }
 
     [Collection("Store")]
@@ -108,12 +109,14 @@ namespace LorlaVel.Tests
                 Insert(context, new Item { Code = "low", Quantity = 2, Created = new DateTime(2020, 5, 1, 10, 0, 0) });
                 Insert(context, new Item { Code = "mid", Quantity = 5, Created = new DateTime(2020, 5, 1, 10, 0, 1) });
                 Insert(context, new Item { Code = "top", Quantity = 9, Created = new DateTime(2021, 1, 1) });
+                Insert(context, new Item { Code = "new", Quantity = 4, Created = new DateTime(2022, 1, 1) });
                 context.Complete();
             }
 
             EntitySearch<Item> search = new EntitySearch<Item>(null);
             search.AddSearchCriteria(new SearchCriteria("Created", SearchCriteria.ComparisonOperators.greaterThan, new DateTime(2020, 5, 1, 10, 0, 0)));
             search.AddSearchCriteria(new SearchCriteria("Created", SearchCriteria.ComparisonOperators.lessThan, null) { Function = SearchCriteria.Functions.getDate });
+            search.AddSearchCriteria(new SearchCriteria("Quantity", SearchCriteria.ComparisonOperators.inList, "(9, 5)"));
             search.AddOrderCriteria("Quantity", OrderCriteria.Directions.descending);
             List<PropertyDefinition> columns = _items.Properties.GetRange(1, 2);
 
@@ -129,6 +132,28 @@ namespace LorlaVel.Tests
                     Assert.Equal("top", reader["Code"]);
                     Assert.False(reader.Read());
                 }
+            }
+        }
+
+        [Fact]
+        public void AnsiUnicodeAndBinaryFieldsAreSavedAsTheirColumnTypes()
+        {
+            EntityModel model = new EntityModel { EntityName = "Item" };
+            model.Tables.Add(_items.PrimaryTable);
+            model.Properties.Add(_items.Properties[0]);
+            model.Properties.Add(Property("Code", "Code", "Item", FieldDefinition.Types.variantAnsiChars, true, null));
+            model.Properties.Add(Property("Version", "Version", "Item", FieldDefinition.Types.binary, true, null));
+            _notes.Properties[1].FieldDefinition.Type = FieldDefinition.Types.unicodeChars;
+
+            using (DataContext context = _source.RequestContext(DataContext.TransactionLevel.None))
+            {
+                int key;
+                Assert.True(_source.InsertTableEntity(context, model, new Item { Code = "ANSI-1" }, model.PrimaryTable, out key));
+                Assert.True(_source.InsertTableEntity(context, _notes, new Note { NoteId = 1, Text = "Ωmega" }, _notes.PrimaryTable, out key));
+
+                DataRow item = _source.LoadDataSet(context, model, new List<string> { "Code" }, new List<string> { "ANSI-1" }).Tables[0].Rows[0];
+                Assert.Equal(new byte[0], item["Version"]);
+                Assert.Equal("Ωmega", _source.LoadDataSet(context, _notes, new List<string> { "NoteId" }, new List<string> { "1" }).Tables[0].Rows[0]["Text"]);
             }
         }
     }

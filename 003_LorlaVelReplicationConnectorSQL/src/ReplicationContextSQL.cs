@@ -143,16 +143,21 @@ namespace LorlaVel.ReplicationConnector.SQL
 					}
 					else
 					{
-						// Only a newly created customer needs its queue row updated, to record the
-						// id the service assigned.
+						// A newly created customer also records the id the service assigned.
 						if(entity.Id == 0)
 						{
 							entity.Id = savedEntity.Id;
-							EntityHelper.SetProperty(entity, "QueueEntryStatus", (int)Constants.InQueueStatusCode.InQueueSuccess);
-                            mapper.Save(entity);
 						}
+						EntityHelper.SetProperty(entity, "QueueEntryStatus", (int)Constants.InQueueStatusCode.InQueueSuccess);
+                        mapper.Save(entity);
 						NotificationPublisher.ConnectorVerboseNotification(String.Format("Successfully imported customer {0}", entity.AccountNumber));
 					}
+				}
+				else
+				{
+					// An existing customer that is not pushed is done with.
+					EntityHelper.SetProperty(entity, "QueueEntryStatus", (int)Constants.InQueueStatusCode.InQueueSuccess);
+                    mapper.Save(entity);
 				}
 			}
 
@@ -546,6 +551,13 @@ namespace LorlaVel.ReplicationConnector.SQL
 				}
 				else
 				{
+					// ----------------------------------
+					// if we're updating an existing product, null out its price, code, tax and stock fields
+					if (entity.Id != 0)
+					{
+						ClearProductDataFields(entity);
+					}
+
 					ProblemReport[] problems;
 					Product newEntity = _orderClient.SaveProduct(out problems, entity, false, false);
 
@@ -1025,7 +1037,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 			}
 
 			// now see if there is are changes
-			Change[] modifications = _orderClient.GetInventoryTransactionChangeList(ChangeType.Modified, lastexportDateAtServer);
+			Change[] modifications = _orderClient.GetInventoryTransactionChangeList(ChangeType.Modified, lastexportDateAtServer.ToUniversalTime());
 
 			int entriesFound = 0;
 			int modificationsLength = modifications.GetLength(0);

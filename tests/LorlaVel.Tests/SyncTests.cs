@@ -66,6 +66,7 @@ namespace LorlaVel.Tests
             Queue("CustomerInQueue", "[AccountNumber],[QueueEntryCreated]", "C-1", new DateTime(2026, 3, 1));
             Queue("CustomerInQueue", "[AccountNumber],[QueueEntryCreated]", "", new DateTime(2026, 3, 3));
             Queue("CustomerInQueue", "[AccountNumber],[QueueEntryStatus]", "C-DONE", 2);
+            Queue("CustomerInQueue", "[Id],[AccountNumber],[QueueEntryCreated]", 2, "C-2", new DateTime(2026, 3, 4));
 
             Sync(SyncEntityName.Customer);
 
@@ -77,6 +78,8 @@ namespace LorlaVel.Tests
             Assert.Equal(1, queued[1]["Id"]);
             Assert.Equal(2, queued[1]["QueueEntryStatus"]);
             Assert.Equal(3, queued[2]["QueueEntryStatus"]);
+            Assert.Equal(2, queued[4]["QueueEntryStatus"]);
+            Assert.DoesNotContain("SaveCustomer C-2", Service.Log.ToString());
             Assert.Equal(3, Service.Data.Customers.Count);
             Assert.True(Notifications.WaitFor("Problem 10: The customer has no account number."));
             Assert.Contains(Notifications.Messages, m => m.Contains("Customer C-1 already exists as customer id 1"));
@@ -86,6 +89,13 @@ namespace LorlaVel.Tests
             Assert.All(Rows("CustomerOutQueue").Cast<DataRow>(), r => Assert.Equal(1, r["QueueEntryStatus"]));
             Sync(SyncEntityName.Customer);
             Assert.Equal(3, Rows("CustomerOutQueue").Count);
+
+            // With the external side as master, a known customer is pushed and its entry done with.
+            SyncEntityDefinition.GetEntityDefinition(SyncEntityName.Customer).Master = SyncMaster.External;
+            Queue("CustomerInQueue", "[Id],[AccountNumber]", 2, "C-2");
+            Sync(SyncEntityName.Customer);
+            Assert.Contains("SaveCustomer C-2", Service.Log.ToString());
+            Assert.Equal(2, Rows("CustomerInQueue")[5]["QueueEntryStatus"]);
         }
 
         [Fact]

@@ -285,8 +285,9 @@ namespace LorlaVel.StoreConnector.Core
         }
 
         /// <summary>
-        /// Aborting then joining waits for the thread's finally block, which clears the reentrancy
-        /// flag. The Stopped state then makes later Process calls return at once.
+        /// Aborting then joining waits for the thread to end. An abort that lands before the
+        /// thread's try block skips its finally block, so the reentrancy flag is cleared here. The
+        /// Stopped state then makes later Process calls return at once.
         /// </summary>
         public void StopProcessing()
         {
@@ -296,6 +297,7 @@ namespace LorlaVel.StoreConnector.Core
                 {
                     _workerThread.Abort();
                     _workerThread.Join();
+                    _replicating = false;
                 }
                 catch (Exception loggerException)
                 {
@@ -810,6 +812,8 @@ namespace LorlaVel.StoreConnector.Core
                         _notificationPublisher.ConnectorInformationNotification(string.Format("Problem {0}: {1}", _p.Number, _p.Message));
                     }
 
+                    // The retry's own send time measures the clock offset.
+                    timeSent = DateTime.UtcNow;
                     registerStatus = _svc.RegisterConnector(
                             out timeReceived,
                             out accessKey,
@@ -818,8 +822,9 @@ namespace LorlaVel.StoreConnector.Core
                             Environment.MachineName,
                             version,
                             address,
-                            DateTime.UtcNow);
+                            timeSent);
                 }
+                _svc.Close();
 
                 if (registerStatus == RegisterStatus.Success)
                 {
@@ -849,18 +854,17 @@ namespace LorlaVel.StoreConnector.Core
                 }
                 else if (registerStatus == RegisterStatus.Deactivated)
                 {
-                    SetEngineState(EngineState.Deactivated);
+                    _state = EngineState.Deactivated;
                 }
                 else if (registerStatus == RegisterStatus.Busy)
                 {
-                    SetEngineState(EngineState.Busy);
+                    _state = EngineState.Busy;
                 }
                 else
                 {
-                    SetEngineState(EngineState.Error);
+                    _state = EngineState.Error;
                 }
-                // SetEngineState above already raised this event, so handlers are notified twice
-                // for a failed registration.
+                // The failed state is set above without its event, which is raised once here.
                 RaiseStateChangeNotification();
 
                 _notificationPublisher.ConnectorErrorNotification(
@@ -897,6 +901,7 @@ namespace LorlaVel.StoreConnector.Core
                         _engineSettings.AccessKey))
 
                 {
+                    _svc.Close();
                     foreach (ProblemReport _p in problems)
                     {
                         _notificationPublisher.ConnectorErrorNotification(
@@ -908,6 +913,7 @@ namespace LorlaVel.StoreConnector.Core
                     return false;
                 }
 
+                _svc.Close();
                 return checkInNow;
             }
             catch (Exception _ex)
@@ -952,6 +958,7 @@ namespace LorlaVel.StoreConnector.Core
                         out _problems,
                         _engineSettings.AccessKey,
                         timeSent.Add(this._timeSync));
+                _svc.Close();
 
                 // Busy keeps the registration, so the next pass tries again without
                 // re-registering.
@@ -1012,6 +1019,7 @@ namespace LorlaVel.StoreConnector.Core
                     out ProblemReport[] _problems,
                     _engineSettings.AccessKey))
             {
+                _svc.Close();
                 _notificationPublisher.ConnectorErrorNotification(
                         string.Format("Check out failure for store {0}", _engineSettings.StoreKey));
 
@@ -1023,6 +1031,7 @@ namespace LorlaVel.StoreConnector.Core
 
                 return false;
             }
+            _svc.Close();
             SetEngineState(EngineState.Normal);
             _notificationPublisher.ConnectorInformationNotification(string.Format("Successful check out with lorlaVel at Store {0}.", _engineSettings.StoreKey));
             return true;
@@ -1127,7 +1136,11 @@ namespace LorlaVel.StoreConnector.Core
 
             int nTotalProcessed = 0;
 
-            _o.SetEngineState(EngineState.Normal);
+            // A sleeping engine keeps its state for the check below, which wakes it.
+            if (_o.State != EngineState.Sleeping)
+            {
+                _o.SetEngineState(EngineState.Normal);
+            }
 
             try
             {

@@ -29,9 +29,10 @@ namespace LorlaVel.StoreConnector.Core
 
         public void ProcessStateChangeEvent(object sender, ConnectorStateChangeEventArgs args)
         {
-            if (_cscHandler != null)
+            ConnectorStateChangeHandler handlers = _cscHandler;
+            if (handlers != null)
             {
-                foreach (Delegate d in _cscHandler.GetInvocationList())
+                foreach (Delegate d in handlers.GetInvocationList())
                 {
                     ConnectorStateChangeHandler sh = (ConnectorStateChangeHandler)d;
                     try
@@ -40,7 +41,7 @@ namespace LorlaVel.StoreConnector.Core
                     }
                     catch (Exception)
                     {
-                        _cscHandler -= sh;
+                        ConnectorStateChange -= sh;
                     }
                 }
             }

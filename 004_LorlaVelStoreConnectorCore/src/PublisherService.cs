@@ -62,14 +62,12 @@ namespace LorlaVel.StoreConnector.Core
         private static void Invoke(T subscriber, string operation, object[] args)
         {
             Type type = typeof(T);
-            // Lookup is by name only, so T must not overload the operation, or GetMethod throws
-            // outside the try block.
-            MethodInfo methodInfo = type.GetMethod(operation);
 
             try
             {
-                // Invoke the subscriber opertion.
-                methodInfo.Invoke(subscriber, args);
+                // Invoke the subscriber opertion, the overload that fits the arguments where T
+                // overloads it.
+                type.InvokeMember(operation, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, subscriber, args);
             }
             catch (Exception ex)
             {

@@ -14,9 +14,10 @@ namespace LorlaVel.StoreConnector.Core
         {
             _subscriptionStore = new Dictionary<string, List<T>>();
             List<string> operations = SubscriptionManager<T>.GetOperations();
+            // Overloads of one operation share its list.
             operations.ForEach(delegate(string methodName)
             {
-                _subscriptionStore.Add(methodName, new List<T>());
+                _subscriptionStore[methodName] = new List<T>();
             });
         }
 
@@ -38,6 +39,7 @@ namespace LorlaVel.StoreConnector.Core
         {
             lock (typeof(SubscriptionManager<T>))
             {
+                RequireOperation(operation);
                 List<T> methodSubscriberList = _subscriptionStore[operation];
 
                 if (methodSubscriberList.Exists(s => SameSubscriber(s, subscriber)))
@@ -53,9 +55,21 @@ namespace LorlaVel.StoreConnector.Core
         {
             lock (typeof(SubscriptionManager<T>))
             {
+                RequireOperation(operation);
                 List<T> methodSubscriberList = _subscriptionStore[operation];
 
                 methodSubscriberList.RemoveAll(s => SameSubscriber(s, subscriber));
+            }
+        }
+
+        /// <summary>
+        /// An operation the callback contract does not declare is refused with a fault.
+        /// </summary>
+        private static void RequireOperation(string operation)
+        {
+            if (!_subscriptionStore.ContainsKey(operation))
+            {
+                throw new FaultException(string.Format("{0} is not an operation of {1}.", operation, typeof(T).Name));
             }
         }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using LorlaVel.DataSource.SQL;
 using LorlaVel.StoreConnector.Core;
@@ -196,6 +199,12 @@ namespace LorlaVel.Tests
 
                 management.Sleep();
                 Assert.Equal(EngineState.Sleeping, management.GetEngineState());
+                // A sleeping engine runs a full pass on the next Process, ahead of its schedule.
+                Engine.NextExecute = DateTime.Now.AddHours(1);
+                Engine.NextControl = DateTime.Now.AddHours(1);
+                Notifications.Clear();
+                ProcessUntil("Successful check out");
+                Assert.Equal(EngineState.Normal, management.GetEngineState());
                 management.SetEngineState(EngineState.Busy);
                 Assert.Equal(EngineState.Busy, Engine.State);
                 management.StopProcessing();
@@ -212,6 +221,29 @@ namespace LorlaVel.Tests
             {
                 ((IClientChannel)management).Abort();
             }
+        }
+
+        [Fact]
+        public void ProcessingStoppedWhileRegisteringRunsAgainAfterARestart()
+        {
+            // A service that never answers keeps the worker inside its registration.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                Engine.EngineSettings.CustomUrl = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/OrderProcessing";
+                Engine.Process();
+                Assert.True(Notifications.WaitFor("Registering Store TEST-STORE"));
+                Engine.StopProcessing();
+            }
+            finally
+            {
+                silent.Stop();
+            }
+
+            Engine.StartProcessing();
+            Engine.EngineSettings.CustomUrl = ServiceUrl;
+            ProcessUntil("Successful check out");
         }
 
         [Fact]
@@ -243,6 +275,53 @@ namespace LorlaVel.Tests
             finally
             {
                 ((IClientChannel)publisher).Abort();
+            }
+        }
+    }
+
+    public interface IOverloadedEvents
+    {
+        void Changed(string name);
+        void Changed(int count);
+    }
+
+    public class OverloadedSubscriber : IOverloadedEvents
+    {
+        public readonly List<string> Calls = new List<string>();
+
+        public void Changed(string name) { lock (Calls) { Calls.Add("name " + name); } }
+        public void Changed(int count) { lock (Calls) { Calls.Add("count " + count); } }
+    }
+
+    public class OverloadedSubscriptions : SubscriptionManager<IOverloadedEvents>
+    {
+    }
+
+    public class OverloadedPublisher : PublisherService<IOverloadedEvents>
+    {
+        public static void Fire(string operation, params object[] args)
+        {
+            FireEvent(operation, args);
+        }
+    }
+
+    public class SubscriptionTests
+    {
+        [Fact]
+        public void OverloadedOperationsShareOneSubscriptionAndEachEventReachesItsOverload()
+        {
+            OverloadedSubscriber subscriber = new OverloadedSubscriber();
+            new OverloadedSubscriptions().Subscribe(subscriber, "Changed");
+            OverloadedPublisher.Fire("Changed", "stock");
+            OverloadedPublisher.Fire("Changed", 3);
+
+            for (int i = 0; i < 50 && subscriber.Calls.Count < 2; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            lock (subscriber.Calls)
+            {
+                Assert.Equal(new[] { "count 3", "name stock" }, subscriber.Calls.OrderBy(c => c).ToArray());
             }
         }
     }

@@ -40,10 +40,10 @@ namespace LorlaVel.DataSource.SQL
                 // so the next read rebuilds it.
                 if ( _connectionString == null)
                 {
-                    EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                    EncryptDecrypt encryptDecrypt = new EncryptDecrypt();
                     // Password holds the encrypted form, so it is decrypted here before going into
                     // the connection string.
-                    string decryptedPassword = eDecrypt.DecryptData(this.Password);
+                    string decryptedPassword = encryptDecrypt.DecryptData(this.Password);
                     // ConnectionTimeout becomes the connect timeout; its setter clears the cache.
                     _connectionString = BuildConnectionString(Server, Database, UserName, decryptedPassword, ConnectionTimeout);
                 }
@@ -107,14 +107,14 @@ namespace LorlaVel.DataSource.SQL
         {
             get
             {
-                EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                EncryptDecrypt encryptDecrypt = new EncryptDecrypt();
                 // Can't decrypt a blank
                 if ( string.IsNullOrEmpty(this.Password)) {return "";}
                 try
                 {
                     // Any decryption failure yields an empty string instead of an exception, so
                     // callers cannot tell a bad value from a missing one.
-                    return eDecrypt.DecryptData(this.Password);
+                    return encryptDecrypt.DecryptData(this.Password);
                 }
                 catch
                 {
@@ -124,10 +124,10 @@ namespace LorlaVel.DataSource.SQL
             }
             set 
             {
-                EncryptDecrypt eDecrypt = new EncryptDecrypt();
+                EncryptDecrypt encryptDecrypt = new EncryptDecrypt();
                 // Setting the readable form stores the encrypted form through Password, which also
                 // clears the cached connection string.
-                this.Password = eDecrypt.EncryptData((string)value);
+                this.Password = encryptDecrypt.EncryptData((string)value);
             }
         }
         /// <summary>

@@ -87,11 +87,11 @@ namespace LorlaVel.ReplicationConnector.SQL
 
 			// Counts every queued entry read, including those matched to an existing customer and
 			// those that failed.
-			int storesFound = 0;
+			int customersFound = 0;
 
 			foreach (Customer entity in entities)
 			{
-				storesFound++;
+				customersFound++;
 
 				// A queued customer with no id is first matched by account number; when a match
 				// exists it is marked successful and not resubmitted, so an existing record is not
@@ -161,7 +161,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 				}
 			}
 
-			return storesFound;
+			return customersFound;
 		}
 
 		public int CustomerExports(SyncMaster master)
@@ -208,15 +208,15 @@ namespace LorlaVel.ReplicationConnector.SQL
 					entriesFound++;
 
 					// load included transaction payloads
-					Customer srPayload = _orderClient.LoadCustomer(change.Id, CustomerEntities.CustomFields);
+					Customer customer = _orderClient.LoadCustomer(change.Id, CustomerEntities.CustomFields);
 
-					if (srPayload != null)
+					if (customer != null)
 					{
-						EntityHelper.SetProperty(srPayload, "QueueEntryCreated", DateTime.Now);
-						EntityHelper.SetProperty(srPayload, "QueueEntryStatus", (int)Constants.OutQueueStatusCode.New);
+						EntityHelper.SetProperty(customer, "QueueEntryCreated", DateTime.Now);
+						EntityHelper.SetProperty(customer, "QueueEntryStatus", (int)Constants.OutQueueStatusCode.New);
 
 						// and save the new entry with the entity queue mapper
-						if (mapper.Save(srPayload))
+						if (mapper.Save(customer))
 						{
 							if(entriesFound % 100 == 0)
 							{
@@ -318,14 +318,14 @@ namespace LorlaVel.ReplicationConnector.SQL
 				entriesFound++;
 
                 // load included transaction payloads
-                Product srPayload = _orderClient.LoadProduct(change.Id, ProductEntities.CustomFields);
+                Product product = _orderClient.LoadProduct(change.Id, ProductEntities.CustomFields);
 
-                if (srPayload != null)
+                if (product != null)
                 {
-                    EntityHelper.SetProperty(srPayload, "QueueEntryCreated", DateTime.Now);
+                    EntityHelper.SetProperty(product, "QueueEntryCreated", DateTime.Now);
 
                     // and save the new entry with the entity queue mapper
-                    if (mapper.Save(srPayload))
+                    if (mapper.Save(product))
                     {
                         if (entriesFound % 100 == 0)
                         {
@@ -486,14 +486,14 @@ namespace LorlaVel.ReplicationConnector.SQL
 				entriesFound++;
 
                 // load included transaction payloads
-				Product srPayload = _orderClient.LoadProduct(change.Id, ProductEntities.CustomFields);
+				Product product = _orderClient.LoadProduct(change.Id, ProductEntities.CustomFields);
 				
-				if (srPayload != null)
+				if (product != null)
                 {
-                    EntityHelper.SetProperty(srPayload, "QueueEntryCreated", DateTime.Now);
+                    EntityHelper.SetProperty(product, "QueueEntryCreated", DateTime.Now);
 
                     // and save the new entry with the entity queue mapper
-                    if (mapper.Save(srPayload))
+                    if (mapper.Save(product))
                     {
                         if(entriesFound % 100 == 0)
 						{
@@ -686,7 +686,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 							continue;
 						}
 
-						bool savedPayments = false;
+						bool paymentSaveFailed = false;
 						foreach (TransactionPayment payment in transaction.Payments)
 						{
 							EntityHelper.SetProperty(payment, "QueueEntryCreated", DateTime.Now);
@@ -698,12 +698,12 @@ namespace LorlaVel.ReplicationConnector.SQL
 								Logger.LogWarning(LogCategory.Trace, "SyncMapperSQL.TransactionExports", "Unable to save payment {0} on transaction {1}", payment.Id, transaction.Id);
 								// Set on a failed payment save so the outer loop skips Complete
 								// and nothing from this transaction is committed.
-								savedPayments = true;
+								paymentSaveFailed = true;
 								break;
 							}
 						}
 
-						if (savedPayments)
+						if (paymentSaveFailed)
 						{
 							continue;
 						}
@@ -812,7 +812,7 @@ namespace LorlaVel.ReplicationConnector.SQL
 								continue;
 							}
 
-							bool savedLines = false;
+							bool lineSaveFailed = false;
 							foreach (TransactionLine line in fulfillment.Lines)
 							{
 								EntityHelper.SetProperty(line, "QueueEntryCreated", DateTime.Now);
@@ -827,12 +827,12 @@ namespace LorlaVel.ReplicationConnector.SQL
 									Logger.LogWarning(LogCategory.Trace, "SyncMapperSQL.FulfillmentExports", "Unable to save line {0} on fulfillment {1}", line.Id, fulfillment.Id);
 									// Set on a failed line save so Complete is skipped and neither
 									// the fulfilment nor its lines are committed.
-									savedLines = true;
+									lineSaveFailed = true;
 									break;
 								}
 							}
 
-							if (savedLines)
+							if (lineSaveFailed)
 							{
 								continue;
 							}

@@ -1113,8 +1113,8 @@ namespace LorlaVel.StoreConnector.Core
 
         static private void ReplicationThread(object threadData)
         {
-            ConnectorEngine _o = threadData as ConnectorEngine;
-            if (_o == null)
+            ConnectorEngine engine = threadData as ConnectorEngine;
+            if (engine == null)
             {
                 _replicating = false;
                 return;
@@ -1122,13 +1122,13 @@ namespace LorlaVel.StoreConnector.Core
 
             // Returning before the try block means the finally block does not run, so each early
             // exit clears the flag itself.
-            if (string.IsNullOrEmpty(_o.EngineSettings.StoreKey))
+            if (string.IsNullOrEmpty(engine.EngineSettings.StoreKey))
             {
                 _replicating = false;
                 return;
             }
 
-            if (!_o.VerifyRegistrationState())
+            if (!engine.VerifyRegistrationState())
             {
                 _replicating = false;
                 return;
@@ -1137,9 +1137,9 @@ namespace LorlaVel.StoreConnector.Core
             int nTotalProcessed = 0;
 
             // A sleeping engine keeps its state for the check below, which wakes it.
-            if (_o.State != EngineState.Sleeping)
+            if (engine.State != EngineState.Sleeping)
             {
-                _o.SetEngineState(EngineState.Normal);
+                engine.SetEngineState(EngineState.Normal);
             }
 
             try
@@ -1149,25 +1149,25 @@ namespace LorlaVel.StoreConnector.Core
                 // Order matters: a wake request wins, then leaving the sleep state, then the
                 // normal schedule, and only when none applies is the server asked whether it wants
                 // a control check-in.
-                if (_o.WakeNow)
+                if (engine.WakeNow)
                 {
                     doRun = true;
                 }
-                else if (_o.State == EngineState.Sleeping)
+                else if (engine.State == EngineState.Sleeping)
                 {
                     // Waking from sleep moves the next scheduled run to now, so the finally block
                     // reschedules it a full NormalThrottle ahead.
-                    _o.State = EngineState.Normal;
-                    _o.NextExecute = DateTime.Now;
+                    engine.State = EngineState.Normal;
+                    engine.NextExecute = DateTime.Now;
                     doRun = true;
                 }
-                else if (_now >= _o.NextExecute)
+                else if (_now >= engine.NextExecute)
                 {
                     doRun = true;
                 }
-                else if (_now >= _o.NextControl)
+                else if (_now >= engine.NextControl)
                 {
-                    doRun = _o.ControlRequestsCheckin();
+                    doRun = engine.ControlRequestsCheckin();
                 }
 
                 // This return still passes through the finally block, which pushes NextControl and
@@ -1176,26 +1176,26 @@ namespace LorlaVel.StoreConnector.Core
 
                 // Cleared only once a run is certain, so a wake request made while nothing ran
                 // stays pending for the next call.
-                _o.WakeNow = false;
+                engine.WakeNow = false;
 
-                _o.SetEngineState(EngineState.Working);
+                engine.SetEngineState(EngineState.Working);
 
                 // A failed check-in skips sync and check-out. CheckIn has already reported the
                 // failure and may have reset registration.
-                if (!_o.CheckIn())
+                if (!engine.CheckIn())
                     return;
 
-                _o.LastExecute = DateTime.Now;
+                engine.LastExecute = DateTime.Now;
 
                 // Entities sync in DefinitionList order, using the Direction and Master that
                 // UpdateProfile set during this check-in. An exception from any entity stops the
                 // rest and skips CheckOut.
                 foreach (SyncEntityDefinition entity in SyncEntityDefinition.DefinitionList)
                 {
-                    nTotalProcessed += _o.SyncEntity(entity);
+                    nTotalProcessed += engine.SyncEntity(entity);
                 }
 
-                _o.CheckOut();
+                engine.CheckOut();
             }
             catch (ThreadAbortException)
             {
@@ -1205,24 +1205,24 @@ namespace LorlaVel.StoreConnector.Core
             catch (Exception _e)
             {
                 Logger.LogException(LogCategory.ConnectorEngine, _e, "ConnectorService.Process");
-                _o.SetEngineState(EngineState.Error);
+                engine.SetEngineState(EngineState.Error);
             }
             finally
             {
                 // Update control status check
-                if (_o.NextControl < DateTime.Now)
+                if (engine.NextControl < DateTime.Now)
                 {
                     // Reschedules only when the time has already passed, so a time set while the
                     // thread ran is kept. Example: ControlThrottle 60 at 10:00:00 gives 10:01:00.
-                    _o.NextControl = DateTime.Now.AddSeconds(_o.ControlThrottle);
+                    engine.NextControl = DateTime.Now.AddSeconds(engine.ControlThrottle);
                 }
 
                 // Update processing time
-                if (_o.NextExecute < DateTime.Now)
+                if (engine.NextExecute < DateTime.Now)
                 {
                     // With the default NormalThrottle of 2700 seconds, the next full run is 45
                     // minutes after this pass ends.
-                    _o.NextExecute = DateTime.Now.AddSeconds(_o.NormalThrottle);
+                    engine.NextExecute = DateTime.Now.AddSeconds(engine.NormalThrottle);
                 }
                 _replicating = false;
             }
@@ -1240,27 +1240,27 @@ namespace LorlaVel.StoreConnector.Core
         {
             foreach (SyncEntityDefinition entity in SyncEntityDefinition.DefinitionList)
             {
-                SyncProfile _p = null;
+                SyncProfile profile = null;
                 foreach (SyncProfile p in profiles)
                 {
                     // Matches on enum names as strings, case-sensitive and ordinal. The first
                     // matching profile wins.
                     if (String.Compare(p.EntityName.ToString(), entity.Entity.ToString()) == 0)
                     {
-                        _p = p;
+                        profile = p;
                         break;
                     }
                 }
 
-                if (_p == null)
+                if (profile == null)
                 {
                     entity.Direction = 0;
                     entity.Master = 0;
                     continue;
                 }
 
-                entity.Direction = _p.Direction & entity.DirectionMask;
-                entity.Master = _p.Master & entity.MasterMask;
+                entity.Direction = profile.Direction & entity.DirectionMask;
+                entity.Master = profile.Master & entity.MasterMask;
             }
         }
         #endregion

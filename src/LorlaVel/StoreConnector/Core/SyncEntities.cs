@@ -31,7 +31,7 @@ namespace LorlaVel.StoreConnector.Core
 
         #region Constructors
 
-        private static SyncEntityDefinition[] _entityStatusList = 
+        private static SyncEntityDefinition[] _definitionList = 
         {
             new SyncEntityDefinition(SyncEntityName.Customer, SyncType.Update, SyncDirection.Export | SyncDirection.Import, SyncMaster.Replication | SyncMaster.ECommerce), 
 
@@ -54,12 +54,12 @@ namespace LorlaVel.StoreConnector.Core
 
         public static SyncEntityDefinition[] DefinitionList
         {
-            get { return _entityStatusList; }
+            get { return _definitionList; }
         }
 
         public static SyncEntityDefinition GetEntityDefinition(SyncEntityName entity)
         {
-            foreach (SyncEntityDefinition def in _entityStatusList)
+            foreach (SyncEntityDefinition def in _definitionList)
             {
                 if (def.Entity == entity)
                 {

@@ -79,9 +79,9 @@ namespace LorlaVel.ReplicationConnector.SQL
 		    EntityMapper<Customer> mapper = DataConnector.GetInQueueMapper<Customer>();
 
             EntitySearch<Customer> customerSearch = new EntitySearch<Customer>(mapper);
-		    // Only entries in status 1 are read, oldest first, so customers are submitted in the
+		    // Only entries in status New are read, oldest first, so customers are submitted in the
 		    // order they were queued.
-		    customerSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, 1));
+		    customerSearch.AddSearchCriteria(new SearchCriteria("QueueEntryStatus", SearchCriteria.ComparisonOperators.equal, (int)Constants.InQueueStatusCode.New));
 		    customerSearch.AddOrderCriteria("QueueEntryCreated");
             List<Customer> entities = mapper.Search(customerSearch);
 

@@ -1254,8 +1254,8 @@ namespace LorlaVel.StoreConnector.Core
 
                 if (profile == null)
                 {
-                    entity.Direction = 0;
-                    entity.Master = 0;
+                    entity.Direction = SyncDirection.None;
+                    entity.Master = SyncMaster.None;
                     continue;
                 }
 

@@ -552,13 +552,11 @@ namespace LorlaVel.DataSource.SQL
             cmd.CommandType = commandType;
             if (prams != null)
             {
-                SqlParameter parm;
                 // Each parameter must be a SqlParameter; any other DbParameter throws an
                 // InvalidCastException here.
                 foreach (SqlParameter prm in prams)
                 {
-                    parm = (SqlParameter)prm;
-                    cmd.Parameters.Add(parm);
+                    cmd.Parameters.Add(prm);
                 }
             }
 
@@ -603,7 +601,7 @@ namespace LorlaVel.DataSource.SQL
                     // Timestamp values given as long become eight bytes in big-endian order, as
                     // SQL Server rowversion expects; for example 1 becomes 00 00 00 00 00 00 00
                     // 01.
-                    value = ((byte[])BitConverter.GetBytes((long)value).Clone());
+                    value = BitConverter.GetBytes((long)value);
                     if (BitConverter.IsLittleEndian)
                     {
                         Array.Reverse((byte[])value);
@@ -640,7 +638,7 @@ namespace LorlaVel.DataSource.SQL
             {
                 if (value is long)
                 {
-                    value = ((byte[])BitConverter.GetBytes((long)value).Clone());
+                    value = BitConverter.GetBytes((long)value);
                     if (BitConverter.IsLittleEndian)
                     {
                         Array.Reverse((byte[])value);

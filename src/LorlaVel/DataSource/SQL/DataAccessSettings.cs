@@ -127,7 +127,7 @@ namespace LorlaVel.DataSource.SQL
                 EncryptDecrypt encryptDecrypt = new EncryptDecrypt();
                 // Setting the readable form stores the encrypted form through Password, which also
                 // clears the cached connection string.
-                this.Password = encryptDecrypt.EncryptData((string)value);
+                this.Password = encryptDecrypt.EncryptData(value);
             }
         }
         /// <summary>

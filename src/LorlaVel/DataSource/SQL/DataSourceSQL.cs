@@ -31,9 +31,7 @@ namespace LorlaVel.DataSource.SQL
 		}
 		public override DataContext RequestContext(DataContext.TransactionLevel transactionLevel)
 		{
-			DataContextSQL context = new DataContextSQL(transactionLevel, _settings);
-
-			return context;
+			return new DataContextSQL(transactionLevel, _settings);
 		}
 
 		// PUBLIC METHODS - DataSource Abstract methods
@@ -418,17 +416,13 @@ namespace LorlaVel.DataSource.SQL
 			// First attempt: by using the property attribute
 			if (property.DefaultValue != null)
 			{
-				object propertyDefaultValue = LorlaVel.VSF.TypeConversion.ConvertType(property.DefaultValue, EntityHelper.GetPropertyType(entity, property.PropertyName));
-
-				return propertyDefaultValue;
+				return LorlaVel.VSF.TypeConversion.ConvertType(property.DefaultValue, EntityHelper.GetPropertyType(entity, property.PropertyName));
 			}
 
 			// Second attempt: by using the field attribute
 			if (property.FieldDefinition.DefaultValue != null)
 			{
-				object fieldDefaultValue = LorlaVel.VSF.TypeConversion.ConvertType(property.FieldDefinition.DefaultValue, EntityHelper.GetPropertyType(entity, property.PropertyName));
-
-				return fieldDefaultValue;
+				return LorlaVel.VSF.TypeConversion.ConvertType(property.FieldDefinition.DefaultValue, EntityHelper.GetPropertyType(entity, property.PropertyName));
 			}
 
 			// Third attempt: Build up default values based on data type:
@@ -777,9 +771,7 @@ namespace LorlaVel.DataSource.SQL
 				contextSQL = (DataContextSQL)context;
 			}
 
-			DbDataReader result = contextSQL.DataAccess.ExecuteReader((SqlCommand)command);
-
-			return result;
+			return contextSQL.DataAccess.ExecuteReader((SqlCommand)command);
 		}
 
 		private DataSet ExecuteDataSet(DataContext context, DbCommand command)

@@ -317,9 +317,7 @@ namespace LorlaVel.StoreConnector.Core
             System.Collections.Generic.List<string> values = new System.Collections.Generic.List<string>(1);
             values.Add(value);
 
-            EntitySyncStatus _return = GetDataConnector().GetDirectMapper<EntitySyncStatus>().Load(null, nameProps, values);
-
-            return _return;
+            return GetDataConnector().GetDirectMapper<EntitySyncStatus>().Load(null, nameProps, values);
         }
 
         /// <summary>
@@ -449,7 +447,6 @@ namespace LorlaVel.StoreConnector.Core
         /// </summary>
         public int SyncEntity(SyncEntityDefinition entity)
         {
-            int _return = 0;
             int imported = 0;
             int exported = 0;
 
@@ -675,9 +672,7 @@ namespace LorlaVel.StoreConnector.Core
             }
 
 
-            _return = exported + imported;
-
-            return _return;
+            return exported + imported;
         }
 
         #region Registration Methods

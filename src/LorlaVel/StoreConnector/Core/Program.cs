@@ -197,13 +197,11 @@ namespace LorlaVel.StoreConnector.Core
 
         private Assembly LoadReplicationConnector()
         {
-            Assembly assm = Assembly.LoadFrom(Settings.Default.ReplicationConnectorAssembly);
-            return assm;
+            return Assembly.LoadFrom(Settings.Default.ReplicationConnectorAssembly);
         }
         private Assembly LoadDataConnector()
         {
-            Assembly assm = Assembly.LoadFrom(global::LorlaVel.StoreConnector.Core.Properties.Settings.Default.DataConnectorAssembly);
-            return assm;
+            return Assembly.LoadFrom(global::LorlaVel.StoreConnector.Core.Properties.Settings.Default.DataConnectorAssembly);
         }
 
         #endregion

@@ -149,9 +149,7 @@ namespace LorlaVel.StoreConnector.Core
             {
                 if (_subscriptionStore.ContainsKey(operation))
                 {
-                    List<T> methodSubscriberList = _subscriptionStore[operation];
-
-                    return methodSubscriberList;
+                    return _subscriptionStore[operation];
                 }
 
                 return new List<T>(0);
